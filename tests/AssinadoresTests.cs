@@ -22,7 +22,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital.Tests
             XmlNode assinatura = documento.GetElementsByTagName("evento")[0].NextSibling;
             Assert.Equal("Signature", assinatura.LocalName);
             Assert.Equal("#ev1", ((XmlElement)documento.GetElementsByTagName("Reference")[0]).GetAttribute("URI"));
-            Assert.True(CertificadosDeTeste.Verificar(xmlAssinado));
+            Assert.True(DocumentoXml.VerificarAssinatura(documento));
         }
 
         [Fact]
@@ -35,7 +35,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital.Tests
             documento.LoadXml(xmlAssinado);
             Assert.IsType<XmlDeclaration>(documento.FirstChild);
             Assert.Equal("Signature", documento.DocumentElement.LastChild.LocalName);
-            Assert.True(CertificadosDeTeste.Verificar(xmlAssinado));
+            Assert.True(DocumentoXml.VerificarAssinatura(documento));
         }
 
         [Fact]
