@@ -372,7 +372,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital
                 throw new Exception(ex.Message + " | " + configuracao["DIRETORIO_CERTIFICADO_DIGITAL"] + " | " + diretorioCert, ex);
             }
 
-            return string.Empty;
+            throw new InvalidOperationException("Certificado não possui chave privada ou está fora do período de validade. | " + diretorioCert);
         }
     }
 }

@@ -62,7 +62,8 @@ namespace Fenlebex.Componentes.AssinaturaDigital.Tests
         [Fact]
         public void AssinarComCertificadoNaoInstalado_ExpiradoOuAusente()
         {
-            Assert.Equal(string.Empty, DocumentoXml.AssinarComCertificadoNaoInstalado(Configuracao(), Procuracao, CertificadosDeTeste.CnpjExpirado, CertificadosDeTeste.Senha));
+            InvalidOperationException expirado = Assert.Throws<InvalidOperationException>(() => DocumentoXml.AssinarComCertificadoNaoInstalado(Configuracao(), Procuracao, CertificadosDeTeste.CnpjExpirado, CertificadosDeTeste.Senha));
+            Assert.Contains("fora do período de validade", expirado.Message);
 
             Exception erro = Assert.ThrowsAny<Exception>(() => DocumentoXml.AssinarComCertificadoNaoInstalado(Configuracao(), Procuracao, "00000000000000", CertificadosDeTeste.Senha));
             Assert.Contains(CertificadosDeTeste.Caminho("00000000000000"), erro.Message);
