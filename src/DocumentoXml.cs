@@ -221,14 +221,14 @@ namespace Fenlebex.Componentes.AssinaturaDigital
             documentoXml.LoadXml(xml);
 
             var thumbprint = Environment.GetEnvironmentVariable("THUMBPRINT_CERTIFICADO_SERVIDOR");
-            X509Certificate2 x509Certificate2 = DocumentoXml.DefinirCertificadoAssinatura(thumbprint);
+            X509Certificate2 certificado = DocumentoXml.DefinirCertificadoAssinatura(thumbprint);
 
             XmlNodeList rootElement = null;
             SignedXml signedXml = null;
             Reference reference = null;
             KeyInfo keyInfo = null;
             XmlElement signatureElement = null;
-            XmlDocument xmlDocument2 = null;
+            XmlDocument documentoXmlAssinado = null;
             bool temChavePrivada = false;
             bool flowSecondGenerationA3 = true;
 
@@ -243,7 +243,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital
             {
                 try
                 {
-                    temChavePrivada = x509Certificate2.HasPrivateKey;
+                    temChavePrivada = certificado.HasPrivateKey;
                 }
                 catch (Exception ex)
                 {
@@ -261,7 +261,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital
 
                     signedXml = new SignedXml((XmlElement)rootElement[0]);
 
-                    signedXml.SigningKey = x509Certificate2.PrivateKey;
+                    signedXml.SigningKey = certificado.PrivateKey;
 
                     if (!idAtributoTag.Equals(string.Empty))
                     {
@@ -280,7 +280,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital
 
                     keyInfo = new KeyInfo();
 
-                    keyInfo.AddClause(new KeyInfoX509Data(x509Certificate2));
+                    keyInfo.AddClause(new KeyInfoX509Data(certificado));
 
                     signedXml.KeyInfo = keyInfo;
 
@@ -290,12 +290,12 @@ namespace Fenlebex.Componentes.AssinaturaDigital
 
                     ConfigXML.GetElementsByTagName(tagAAssinar)[0].ParentNode.AppendChild(signatureElement);
 
-                    xmlDocument2 = new XmlDocument
+                    documentoXmlAssinado = new XmlDocument
                     {
                         PreserveWhitespace = true
                     };
 
-                    xmlDocument2.LoadXml(ConfigXML.OuterXml);
+                    documentoXmlAssinado.LoadXml(ConfigXML.OuterXml);
                 }
                 catch (Exception ex)
                 {
@@ -303,7 +303,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital
                 }
             }
 
-            return xmlDocument2.OuterXml;
+            return documentoXmlAssinado.OuterXml;
         }
 
         /// <summary>
