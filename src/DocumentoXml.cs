@@ -80,9 +80,7 @@ namespace Fenlebex.Componentes.AssinaturaDigital
             byte[] binCert = Convert.FromBase64String(b64Cert);
             X509Certificate2 cert2 = new X509Certificate2(binCert);
 
-            bool isVerificadoAssinatura = signedXml.CheckSignature(cert2, false);
-
-            return isVerificadoAssinatura;
+            return signedXml.CheckSignature(cert2, false);
         }
 
         /// <summary>
