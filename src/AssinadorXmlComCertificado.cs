@@ -29,11 +29,11 @@ namespace Fenlebex.Componentes.AssinaturaDigital
                     SigningKey = certificado.GetRSAPrivateKey()
                 };
 
-                assinado.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+                assinado.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA256Url;
 
                 Reference referencia = new Reference()
                 {
-                    DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256",
+                    DigestMethod = SignedXml.XmlDsigSHA256Url,
                     Uri = string.IsNullOrWhiteSpace(idAtributoTag) ? string.Empty : "#" + elementoParaSerAssinado.Attributes[idAtributoTag].Value
                 };
 
